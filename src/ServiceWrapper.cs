@@ -28,8 +28,8 @@ namespace KactusDiscovery
             }
             catch (SocketException e)
             {
-                // Mono connects while it creates a session channel: the failure is raised by the
-                // first call instead, where the connection is made elsewhere.
+                // Mono connects while it creates a session channel, where WCF connects on the first
+                // call: the failure is raised by the first call instead.
                 failure = e;
             }
             Channel = (T)new TransportChannel(channel, failure).GetTransparentProxy();
