@@ -38,10 +38,9 @@ namespace KNmBeproBD
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // ProgramLogin returns 0 when it meets a communication failure or a timeout, so a
-            // failed reconnect passes this check silently. Only a result of 1 from the service
-            // raises here.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // ProgramLogin returns 0 with the boxed integer 0 as its data when it meets a
+            // communication failure or a timeout, so that raises here as a result of 1 does.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
             }
@@ -61,21 +60,23 @@ namespace KNmBeproBD
         string g_valueB;
 
         /// <summary>
-        /// Any earlier channel in com is replaced without being closed.
+        /// Any earlier channel in com is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
             ServiceWrapper<IKNmBeproWCF> _client = new ServiceWrapper<IKNmBeproWCF>(valueA,valueB);
+            if (com is IClientChannel) ((IClientChannel)com).Abort();
             com = _client.Channel;
         }
 
         #region Midas.IAppServer Members
 
         /// <summary>
-        /// A communication failure or a timeout triggers one reconnect and one retry. An exception
-        /// thrown by that retry is not wrapped and reaches the COM caller as it is.
+        /// A communication failure or a timeout reconnects and logs in again, then raises a
+        /// COMException. The Delta is not sent again, because the server may have applied it
+        /// before the failure.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -101,31 +102,13 @@ namespace KNmBeproBD
             }
             catch (CommunicationException ex)
             {
-                // The retry sends the same Delta again, so a change the server already applied
-                // before the failure can be applied twice.
                 InicializaServer();
-                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (resultado == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return resultado;
-                }
+                throw new COMException(ex.GetType().FullName + this.Message);
             }
             catch (TimeoutException eT)
             {
                 InicializaServer();
-                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (resultado == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return resultado;
-                }
+                throw new COMException(eT.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
@@ -552,8 +535,9 @@ namespace KNmBeproBD
         }
 
         /// <summary>
-        /// A communication failure or a timeout reconnects, logs in again, and runs the SQL once
-        /// more. If the first attempt reached the server, the statement can run twice.
+        /// A communication failure or a timeout reconnects and logs in again, then raises a
+        /// COMException. The SQL is not run again, because the first attempt may have reached the
+        /// server.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -574,20 +558,12 @@ namespace KNmBeproBD
             catch (CommunicationException cEx)
             {
                 InicializaServer();
-                // The input is cast again because the first cast inside the try block may be the
-                // thing that failed. When the retry fails, its exception is not wrapped.
-                auxGeneric = (Object[])pDataIN; //ARRAY OBJECT DE ENTRADA
-                resultado = com.EjecutarSQL(auxGeneric, out outGeneric, out pStError);
-                pDataOUT = outGeneric;
-                return resultado;
+                throw new COMException(cEx.GetType().FullName + "  " + this.Message);
             }
             catch (TimeoutException eT)
             {
                 InicializaServer();
-                auxGeneric = (Object[])pDataIN; //ARRAY OBJECT DE ENTRADA
-                resultado = com.EjecutarSQL(auxGeneric, out outGeneric, out pStError);
-                pDataOUT = outGeneric;
-                return resultado;
+                throw new COMException(eT.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {

@@ -4,7 +4,32 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmBeproBD;
+using KNmBeproBD.ServiceReference;
 using Xunit;
+
+/// <summary>
+/// The stand-in service, except that the server drops the connection before it answers
+/// AS_ApplyUpdates or EjecutarSQL, as when the reply is lost.
+/// </summary>
+public class ReplyLost : AppServer.KNmBeproWCF, IKNmBeproWCF
+{
+    public static int Executed;
+
+    object IKNmBeproWCF.AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+    {
+        object result = AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+        OperationContext.Current.Channel.Abort();
+        return result;
+    }
+
+    int IKNmBeproWCF.EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+    {
+        Executed++;
+        int result = EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+        OperationContext.Current.Channel.Abort();
+        return result;
+    }
+}
 
 /// <summary>
 /// Each test drives KNmBepro as a COM client does, against the stand-in application server hosted
@@ -149,10 +174,16 @@ public class KNmBeproTests : IDisposable
         appServer.AS_ApplyUpdates("reconexion", "fila", -1, out errors, ref owner);
         Restart();
         Assert.Throws<COMException>(() => appServer.AS_Execute("reconexion", "x", ref param, ref owner));
-        Assert.Equal(0, appServer.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
-        Restart();
+        Assert.Throws<COMException>(() => appServer.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
+        host.Close();
+        host = AppServer.Program.Host(port, typeof(ReplyLost));
         Assert.Equal("fila", appServer.AS_GetRecords("reconexion", -1, out recs, 0, "", ref param, ref owner));
         Assert.Equal(first + 3, Login());
+        // A write whose reply is lost logs in again but is not sent twice.
+        Assert.Throws<COMException>(() => appServer.AS_ApplyUpdates("reconexion", "fila2", -1, out errors, ref owner));
+        Assert.Throws<COMException>(() => appServer.EjecutarSQL(new object[] { "insert" }, out dataOut, out error));
+        Assert.Equal("fila\nfila2", appServer.AS_GetRecords("reconexion", -1, out recs, 0, "", ref param, ref owner));
+        Assert.Equal(1, ReplyLost.Executed);
 
         host.Abort();
         appServer.Set_Appserver("localhost", FreePort().ToString());

@@ -20,10 +20,10 @@ namespace AppServer
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
 
-        /// <summary>Opens the service at net.tcp://localhost:port/KNmBeproWCF.</summary>
-        public static ServiceHost Host(int port)
+        /// <summary>Opens the service (KNmBeproWCF unless another is given) at net.tcp://localhost:port/KNmBeproWCF.</summary>
+        public static ServiceHost Host(int port, Type service = null)
         {
-            ServiceHost host = new ServiceHost(typeof(KNmBeproWCF));
+            ServiceHost host = new ServiceHost(service ?? typeof(KNmBeproWCF));
             host.AddServiceEndpoint(typeof(IKNmBeproWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/KNmBeproWCF");
             host.Description.Behaviors.Find<System.ServiceModel.Description.ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
             host.Open();
