@@ -10,7 +10,7 @@ namespace KNmBeproBD
     [ComVisible(true), Guid("353F6DF2-FF5A-4E98-81F7-CF7E54C8F96A")]
     public interface IKNmBepro
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);//  (3.9)
 
         int Generic(object pDataIN, out object pDataOUT);

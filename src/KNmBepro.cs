@@ -37,7 +37,7 @@ namespace KNmBeproBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin returns 0 with the boxed integer 0 as its data when it meets a
             // communication failure or a timeout, so that raises here as a result of 1 does.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
@@ -56,17 +56,17 @@ namespace KNmBeproBD
         /// Kept by Set_Appserver so that InicializaServer can open a new channel to the same
         /// endpoint.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         /// <summary>
         /// Any earlier channel in com is aborted before it is replaced.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            ServiceWrapper<IKNmBeproWCF> _client = new ServiceWrapper<IKNmBeproWCF>(valueA,valueB);
+            g_host = host;
+            g_port = port;
+            ServiceWrapper<IKNmBeproWCF> _client = new ServiceWrapper<IKNmBeproWCF>(host,port);
             if (com is IClientChannel) ((IClientChannel)com).Abort();
             com = _client.Channel;
         }

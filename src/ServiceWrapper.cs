@@ -10,16 +10,16 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a channel of contract T to the application server at host valueA and port valueB, at
-    /// the service named after the contract without its leading I.
+    /// Opens a channel of contract T to the application server at host and port, at the service
+    /// named after the contract without its leading I.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             // The contract requires a session, which NetTcpBinding gives.
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1));
+            EndpointAddress address = new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name.Substring(1));
             object channel = null;
             Exception failure = null;
             try
