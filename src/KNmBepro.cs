@@ -375,9 +375,9 @@ namespace KNmBeproBD
                 auxGeneric = (Object[])pDataIN; //ARRAY OBJECT DE ENTRADA
             try
             {
-                object[] outLogin;
-                int resultado = com.Generic(auxGeneric, out outLogin);
-                pDataOUT = outLogin;
+                object[] outGeneric;
+                int resultado = com.Generic(auxGeneric, out outGeneric);
+                pDataOUT = outGeneric;
                 return resultado;
             }
             catch (FaultException fe)
@@ -461,9 +461,9 @@ namespace KNmBeproBD
             try
             {
                 Object[] auxPrograma = (Object[])pArrPrograma; //ARRAY OBJECT DE ENTRADA
-                object[] outLogin;
-                com.BuscarPathProgramaArreglo(auxPrograma, pStParams, pStTipUsua, pStCodUsua, out outLogin);
-                pDataOUT = outLogin;
+                object[] outPrograma;
+                com.BuscarPathProgramaArreglo(auxPrograma, pStParams, pStTipUsua, pStCodUsua, out outPrograma);
+                pDataOUT = outPrograma;
             }
             catch (FaultException ex)
             {
