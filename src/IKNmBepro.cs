@@ -11,7 +11,7 @@ namespace KNmBeproBD
     public interface IKNmBepro
     {
         void Set_Appserver(string host, string port);
-        int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);//  (3.9)
+        int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();        
