@@ -21,7 +21,6 @@ namespace KNmBeproBD
         /// </summary>
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         public KNmBepro()
-            : base()
         {
         }
         /// <summary>
@@ -404,13 +403,9 @@ namespace KNmBeproBD
         /// </summary>
         public System.DateTime BuscarFechaServidor()
         {
-
-            DateTime resultado;
-
             try
             {
-                resultado = com.BuscarFechaServidor();
-                return resultado;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -488,8 +483,7 @@ namespace KNmBeproBD
             try
             {
                 Object[] auxGeneric = (Object[])pDataIN; //ARRAY OBJECT DE ENTRADA
-                int resultado = com.GenerarRMT(auxGeneric);
-                return resultado;
+                return com.GenerarRMT(auxGeneric);
             }
             catch (FaultException ex)
             {
